@@ -20,6 +20,11 @@ namespace Jeannie
         SpeechRecognizer SR;
         private bool cancelled = false;
 
+        public MainPage()
+        {
+            this.InitializeComponent();
+        }
+
         /// <summary>
         /// InitListener must run first, because ListenLoop calls SR right away and SR is null until
         /// it is assigned.
@@ -139,6 +144,8 @@ namespace Jeannie
                     // Shows the recognized text while the reply is being produced, then the reply
                     // replaces it.
                     FinalResult.Text = result.Text;
+                    ConfidenceText.Text = getConfidence(result.TextConfidence);
+                    ShowAlternatives(result);
 
                     var respond = await Jeannie.Handle(result.Text);
                     FinalResult.Text = respond;
