@@ -45,7 +45,9 @@ public class JeannieTests
     [Fact]
     public void PickingAnAlternateMakesItTheResult()
     {
-        InOrder(Launch("hello there|hello their|yellow there", "/select AlternatesListBox 1"), "FinalResult.Text = hello there", "ConfidenceText.Text = I think you might have said:", "AlternatesListBox.Text =  | hello their | yellow there", "FinalResult.Text = hello their", "ConfidenceText.Text = ");
+        // Picked while the reply is spoken, before the next listening clears the alternates.
+        string screen = Launch(() => Find<MediaElement>("speech").CurrentStateChanged += (s, e) => Headless.User.Act("/select AlternatesListBox 1"), "hello there|hello their|yellow there");
+        InOrder(screen, "FinalResult.Text = hello there", "ConfidenceText.Text = I think you might have said:", "AlternatesListBox.Text =  | hello their | yellow there", Speak + "You%20said%20hello%20there", "FinalResult.Text = hello their", "ListenPanel.Visibility = Visible", "ConfidenceText.Text = ");
     }
 
     [Theory]

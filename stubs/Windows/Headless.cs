@@ -118,6 +118,9 @@ namespace Headless
                         next = this.queue.Dequeue();
                     }
                 }
+                // Shown only once the next work is chosen, so that the user acts as soon as the
+                // program waits, before an await of another thread can post back.
+                Screen.Flush();
                 if (next == null && this.hearing == null && busy)
                 {
                     var first = this.scheduled.MinBy(s => (s.Due, s.Order));
@@ -143,7 +146,6 @@ namespace Headless
                     };
                 }
                 next();
-                Screen.Flush();
             }
         }
     }

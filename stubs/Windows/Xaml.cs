@@ -472,10 +472,15 @@ namespace Windows.UI.Xaml.Controls.Primitives
 
         internal override string Shown => this.itemsSource == null ? null : string.Join(" | ", ((IEnumerable)this.itemsSource).Cast<object>());
 
+        /// <summary>The user picks the item at that index; where there is none, nothing happens.</summary>
         internal void Select(int index)
         {
-            this.SelectedItem = ((IEnumerable)this.itemsSource).Cast<object>().ElementAt(index);
-            this.SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
+            object item = ((IEnumerable)this.itemsSource ?? Array.Empty<object>()).Cast<object>().ElementAtOrDefault(index);
+            if (item != null)
+            {
+                this.SelectedItem = item;
+                this.SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
+            }
         }
     }
 }
