@@ -74,7 +74,7 @@ public class JeannieTests
         Assert.DoesNotContain("sound", screen);
         // Cancelled while the reply is spoken: no new listening.
         screen = Launch(() => Find<MediaElement>("speech").CurrentStateChanged += (s, e) => Headless.User.Act("/click CancelButton"), "hello");
-        Assert.EndsWith("StartPanel.Visibility = Visible\nCompletePanel.Visibility = Collapsed\nFinalResult.Text = cancelled\n", screen);
+        Assert.EndsWith("StartPanel.Visibility = Visible\nCompletePanel.Visibility = Collapsed\nCancelButton.Visibility = Collapsed\nFinalResult.Text = cancelled\n", screen);
     }
 
     [Fact]
@@ -115,6 +115,9 @@ public class JeannieTests
             string screen = Launch("hello");
             Assert.EndsWith("FinalResult.Text = System.Net.Http.HttpRequestException: Connection refused (localhost:1)\n", screen);
             Assert.Equal(Visibility.Visible, Find<StackPanel>("CompletePanel").Visibility);
+            // An address with no scheme fails as an invalid operation, shown the same way.
+            Environment.SetEnvironmentVariable("JEANNIE_SERVICE", "localhost/");
+            Assert.Contains("FinalResult.Text = System.InvalidOperationException: An invalid request URI", Launch("hello"));
         }
         finally
         {

@@ -163,10 +163,13 @@ namespace Jeannie
             {
                 // request to cancel task,
             }
-            catch (InvalidOperationException)
+            catch (InvalidOperationException ex)
             {
                 // speech recognition service call failed,
                 // check Bing Speech API key,
+                FinalResult.Text =
+                    String.Format("{0}: {1}", ex.GetType(), ex.Message);
+                SetPanel(CompletePanel);
             }
             catch (Exception ex)
             {
@@ -267,13 +270,12 @@ namespace Jeannie
             cancelled = true;
             // cancelled is set before the recognizer is cancelled, so the Complete state and
             // speechEnded that follow see it.
-            CancelButton.Visibility = Visibility.Collapsed;
-
             // cancel recording and recognition operation,
             SR.RequestCancelOperation();
 
             // restore UI to idle state
             SetPanel(StartPanel);
+            CancelButton.Visibility = Visibility.Collapsed;
         }
 
         private void StopButton_Click(object sender, RoutedEventArgs e)
