@@ -270,6 +270,7 @@ namespace Jeannie
             cancelled = true;
             // cancelled is set before the recognizer is cancelled, so the Complete state and
             // speechEnded that follow see it.
+
             // cancel recording and recognition operation,
             SR.RequestCancelOperation();
 
