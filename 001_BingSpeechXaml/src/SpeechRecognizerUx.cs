@@ -7,7 +7,6 @@ using Windows.Graphics.Display;
 using Windows.Storage;
 using Windows.UI;
 using Windows.UI.Core;
-using Windows.UI.ViewManagement;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Documents;
@@ -126,7 +125,6 @@ namespace Bing.Speech.Xaml
 
         private void SetScreenSizes()
         {
-            var appView = ApplicationView.Value;
             var windowWidth = Window.Current.Bounds.Width;
 
             // In portrait, voice UX should be full screen

@@ -62,7 +62,6 @@ namespace Jeannie
 
         private void SR_RecognizerResultReceived(SpeechRecognizer sender, SpeechRecognitionResultReceivedEventArgs args)
         {
-            var text = args.Text;
         }
 
         private void SR_AudioLevelChanged(SpeechRecognizer sender, SpeechRecognitionAudioLevelChangedEventArgs args)
@@ -210,7 +209,6 @@ namespace Jeannie
 
         private void speech_CurrentStateChanged(object sender, RoutedEventArgs e)
         {
-            var state = speech.CurrentState;
         }
 
         private void speechEnded(object sender, RoutedEventArgs e)

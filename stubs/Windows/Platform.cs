@@ -60,20 +60,6 @@ namespace Windows.UI.Input
     }
 }
 
-namespace Windows.UI.ViewManagement
-{
-    public enum ApplicationViewState
-    {
-        FullScreenLandscape,
-        FullScreenPortrait
-    }
-
-    public static class ApplicationView
-    {
-        public static ApplicationViewState Value => DisplayProperties.CurrentOrientation == DisplayOrientations.Portrait ? ApplicationViewState.FullScreenPortrait : ApplicationViewState.FullScreenLandscape;
-    }
-}
-
 namespace Windows.Graphics.Display
 {
     public enum DisplayOrientations

@@ -411,8 +411,6 @@ namespace Windows.UI.Xaml.Controls
 
         public event EventHandler<ExceptionRoutedEventArgs> MediaFailed;
 
-        public MediaElementState CurrentState { get; private set; }
-
         public Uri Source
         {
             get
@@ -436,10 +434,8 @@ namespace Windows.UI.Xaml.Controls
         public void Play()
         {
             Screen.Print("sound " + this.sound);
-            this.CurrentState = MediaElementState.Playing;
             UiThread.Current.Schedule(100, true, () =>
             {
-                this.CurrentState = MediaElementState.Stopped;
                 this.CurrentStateChanged?.Invoke(this, new RoutedEventArgs());
                 this.MediaEnded?.Invoke(this, new RoutedEventArgs());
             });
@@ -505,13 +501,6 @@ namespace Windows.UI.Xaml.Media
         }
 
         public Color Color { get; }
-    }
-
-    public enum MediaElementState
-    {
-        Closed,
-        Playing,
-        Stopped
     }
 }
 
