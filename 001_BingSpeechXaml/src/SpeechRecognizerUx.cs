@@ -51,9 +51,9 @@ namespace Bing.Speech.Xaml
                     // control reacts to resizing and outside taps only while a recognizer is set.
                     // Assigning the same recognizer twice detaches and reattaches each handler
                     // once.
-                    this.speechRecognizer.AudioCaptureStateChanged -= this.NaturalLanguageProcessor_AudioCaptureStateChanged;
-                    this.speechRecognizer.AudioLevelChanged -= this.NaturalLanguageProcessor_AudioLevelChanged;
-                    this.speechRecognizer.RecognizerResultReceived -= this.NaturalLanguageProcessor_RecognizerResultReceived;
+                    this.speechRecognizer.AudioCaptureStateChanged -= this.SpeechRecognizer_AudioCaptureStateChanged;
+                    this.speechRecognizer.AudioLevelChanged -= this.SpeechRecognizer_AudioLevelChanged;
+                    this.speechRecognizer.RecognizerResultReceived -= this.SpeechRecognizer_RecognizerResultReceived;
                     Window.Current.SizeChanged -= this.Window_SizeChanged;
                     Window.Current.CoreWindow.PointerPressed -= this.CoreWindow_PointerPressed;
                 }
@@ -63,9 +63,9 @@ namespace Bing.Speech.Xaml
                 // Attach our event handlers to the provided object; will enable our customized UI to function
                 if (this.speechRecognizer != null)
                 {
-                    this.speechRecognizer.AudioCaptureStateChanged += this.NaturalLanguageProcessor_AudioCaptureStateChanged;
-                    this.speechRecognizer.AudioLevelChanged += this.NaturalLanguageProcessor_AudioLevelChanged;
-                    this.speechRecognizer.RecognizerResultReceived += this.NaturalLanguageProcessor_RecognizerResultReceived;
+                    this.speechRecognizer.AudioCaptureStateChanged += this.SpeechRecognizer_AudioCaptureStateChanged;
+                    this.speechRecognizer.AudioLevelChanged += this.SpeechRecognizer_AudioLevelChanged;
+                    this.speechRecognizer.RecognizerResultReceived += this.SpeechRecognizer_RecognizerResultReceived;
                     Window.Current.SizeChanged += this.Window_SizeChanged;
                     Window.Current.CoreWindow.PointerPressed += this.CoreWindow_PointerPressed;
                 }
@@ -73,12 +73,12 @@ namespace Bing.Speech.Xaml
         }
         #endregion
 
-        private void NaturalLanguageProcessor_AudioLevelChanged(SpeechRecognizer sender, SpeechRecognitionAudioLevelChangedEventArgs args)
+        private void SpeechRecognizer_AudioLevelChanged(SpeechRecognizer sender, SpeechRecognitionAudioLevelChangedEventArgs args)
         {
             this.UpdateVolumeLevel(args.AudioLevel);
         }
 
-        private void NaturalLanguageProcessor_AudioCaptureStateChanged(SpeechRecognizer sender, SpeechRecognitionAudioCaptureStateChangedEventArgs args)
+        private void SpeechRecognizer_AudioCaptureStateChanged(SpeechRecognizer sender, SpeechRecognitionAudioCaptureStateChangedEventArgs args)
         {
             if (args.State == SpeechRecognizerAudioCaptureState.Start)
             {
@@ -96,7 +96,7 @@ namespace Bing.Speech.Xaml
             }
         }
 
-        private void NaturalLanguageProcessor_RecognizerResultReceived(SpeechRecognizer sender, SpeechRecognitionResultReceivedEventArgs args)
+        private void SpeechRecognizer_RecognizerResultReceived(SpeechRecognizer sender, SpeechRecognitionResultReceivedEventArgs args)
         {
             // A null result text keeps the current tip on screen.
             if (args.Text != null)
