@@ -356,8 +356,8 @@ namespace Bing.Speech.Xaml
         {
             // Distance of the tap from the bottom of the window. The panel sits at the bottom, so
             // anything farther up than its height lies outside it and cancels recognition.
-            double pointPressed = Window.Current.Bounds.Height - args.CurrentPoint.Position.Y;
-            if (pointPressed > this.VoiceUXBorder.ActualHeight)
+            double distanceFromBottom = Window.Current.Bounds.Height - args.CurrentPoint.Position.Y;
+            if (distanceFromBottom > this.VoiceUXBorder.ActualHeight)
             {
                 this.CancelSpeechReco();
             }

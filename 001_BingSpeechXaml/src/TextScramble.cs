@@ -92,18 +92,18 @@ namespace Bing.Speech.Xaml
 
         private void MutateScrambleString()
         {
-            // Shadows the constant; the loop works on the current string length.
-            int targetStringLength = this.scrambleString.Length;
+            // The loop works on the current string length.
+            int stringLength = this.scrambleString.Length;
             // Changes go to a copy while neighbours are read from the unchanged string, so one
             // tick's edits never affect decisions later in the same pass.
             StringBuilder mutatingStringBuilder = new StringBuilder(this.scrambleString);
 
-            for (int i = 0; i < targetStringLength; i++)
+            for (int i = 0; i < stringLength; i++)
             {
                 char character = this.scrambleString[i];
                 // Neighbours wrap around, so the first and last characters count as adjacent.
-                char prevChar = i == 0 ? this.scrambleString[targetStringLength - 1] : this.scrambleString[i - 1];
-                char nextChar = i == targetStringLength - 1 ? this.scrambleString[0] : this.scrambleString[i + 1];
+                char prevChar = i == 0 ? this.scrambleString[stringLength - 1] : this.scrambleString[i - 1];
+                char nextChar = i == stringLength - 1 ? this.scrambleString[0] : this.scrambleString[i + 1];
 
                 if (character == spaceCharacter && this.rand.NextDouble() < scrambleStringSpaceRate)
                 {
